@@ -220,6 +220,21 @@ namespace DomeShift
             generated = null;
         }
 
+        private bool previewStale;
+
+        // The edit-mode scene preview; in play mode DomeGame builds the world.
+        private void OnEnable() { if (!Application.IsPlaying(gameObject) && showScenePreview) Build(true); }
+
+        // Unity forbids destroying objects inside OnValidate, so the edit-mode Update rebuilds.
+        private void OnValidate() => previewStale = !Application.IsPlaying(gameObject);
+
+        private void Update()
+        {
+            if (!previewStale) return;
+            previewStale = false;
+            if (showScenePreview) Build(true); else Clear();
+        }
+
         private void OnDestroy() => Clear();
     }
 }

@@ -25,7 +25,7 @@ namespace DomeShift
             "Cooling's back. The tomatoes can stop sweating.",
             "Hydroponics is online. The basil has withdrawn its complaint."
         };
-        static readonly Color[] PartColors =
+        internal static readonly Color[] PartColors =
         {
             new Color32(255, 186, 92, 255),
             new Color32(106, 215, 247, 255),
@@ -569,7 +569,7 @@ namespace DomeShift
             DomeStory.Task target = story.Target(nearby);
             StoryAction action = story.Interact(nearby, out string message);
             Dispatch = message;
-            if (action == StoryAction.Missed) { audioBus.Play(DomeAudio.Cue.Denied); return; }
+            if (action == StoryAction.Blocked) { audioBus.Play(DomeAudio.Cue.Denied); return; }
             storyProps.Complete(nearby);
             // The last chapter ends the run without calling Advance, so the story stays on its
             // final chapter.

@@ -536,6 +536,22 @@ internal sealed partial class DomeHud
         }
     }
 
+    void DrawMapRegion(Rect floor, MapRegion region, bool current)
+    {
+        // The canvas y runs the other way, so the bounds' top edge (yMax) gives the rect's top.
+        Vector2 topLeft = WorldPoint(floor, region.Bounds.xMin, region.Bounds.yMax);
+        Vector2 bottomRight = WorldPoint(floor, region.Bounds.xMax, region.Bounds.yMin);
+        Rect area = Rect.MinMaxRect(topLeft.x, topLeft.y, bottomRight.x, bottomRight.y);
+        Color tint = region.Color;
+        tint.a = current ? 0.55f : 0.22f;
+        Fill(area, tint);
+        if (current) { Stroke(area, region.Color); }
+        // The same short Amber bar that the legend's "Film tour" shows.
+        if (region.FilmTour) { Fill(new Rect(area.x + 6f, area.y + 6f, 12f, 3f), Amber); }
+        Label(area, DomeEnvironment.RegionName(region.Region),
+            region.Region == DomeRegion.MangroveWetlands ? longRegionLabel : regionLabel, current ? Ink : MutedInk);
+    }
+
     static void DrawMapCorridor(Rect floor, float coordinate, bool vertical)
     {
         // Only the varying axis comes from the world point. A vertical corridor sits at world x =

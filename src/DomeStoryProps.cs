@@ -307,36 +307,36 @@ namespace DomeShift {
             // * 0.41 = 0.38.
             material.SetColor("_EmissionColor", color * 0.41f);
         }
-        private static Transform Group(Transform parent, string name, Vector3 position) {
+        internal static Transform Group(Transform parent, string name, Vector3 position) {
             Transform item = new GameObject(name).transform;
             item.SetParent(parent, false);
             item.localPosition = position;
             return item;
         }
-        private static Transform Box(Transform parent, string name, Vector3 position, Vector3 size, Material material) {
+        internal static Transform Box(Transform parent, string name, Vector3 position, Vector3 size, Material material) {
             return Shape(parent, name, PrimitiveType.Cube, position, size, material);
         }
-        private static Transform Sphere(Transform parent, string name, Vector3 position, Vector3 size, Material material) {
+        internal static Transform Sphere(Transform parent, string name, Vector3 position, Vector3 size, Material material) {
             return Shape(parent, name, PrimitiveType.Sphere, position, size, material);
         }
-        private static Transform Cylinder(Transform parent, string name, Vector3 position, Vector3 size, Material material) {
+        internal static Transform Cylinder(Transform parent, string name, Vector3 position, Vector3 size, Material material) {
             // The Unity cylinder primitive is 2 units tall, so Y is halved to make size.y the full
             // height. For example, 0.37 becomes a scale of 0.185.
             return Shape(parent, name, PrimitiveType.Cylinder, position, new Vector3(size.x, size.y * 0.5f, size.z), material);
         }
-        private static void Stick(Transform parent, string name, Vector3 start, Vector3 end, float width, Material material) {
+        internal static void Stick(Transform parent, string name, Vector3 start, Vector3 end, float width, Material material) {
             // Centred between the two points and stretched to their distance, then turned so its Y
             // axis runs from start to end.
             Transform stem = Cylinder(parent, name, (start + end) * 0.5f, new Vector3(width, (end - start).magnitude, width), material);
             stem.localRotation = Quaternion.FromToRotation(Vector3.up, end - start);
         }
-        private static void Leaf(Transform parent, string name, Vector3 start, Vector3 end, float width, Material material) {
+        internal static void Leaf(Transform parent, string name, Vector3 start, Vector3 end, float width, Material material) {
             // The unit sphere has diameter 1, so the blade spans from start to end along its Y
             // axis with a fixed thickness of 0.063.
             Transform blade = Sphere(parent, name, (start + end) * 0.5f, new Vector3(width, (end - start).magnitude, 0.063f), material);
             blade.localRotation = Quaternion.FromToRotation(Vector3.up, end - start);
         }
-        private static Transform Shape(Transform parent, string name, PrimitiveType kind, Vector3 position, Vector3 size, Material material) {
+        internal static Transform Shape(Transform parent, string name, PrimitiveType kind, Vector3 position, Vector3 size, Material material) {
             GameObject shape = GameObject.CreatePrimitive(kind);
             shape.name = name;
             shape.transform.SetParent(parent, false);

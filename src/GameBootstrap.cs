@@ -3,6 +3,20 @@ using UnityEngine;
 
 namespace DomeShift
 {
+    /// <summary>
+    /// The game's start: when play begins, unless the scene already holds a DomeGame, it creates
+    /// "Bio-Dome" with a DomeGame, whose [RequireComponent] adds DomeEnvironment first.
+    /// </summary>
+    public static class GameBootstrap
+    {
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+        static void StartGame()
+        {
+            if (UnityEngine.Object.FindAnyObjectByType<DomeGame>() != null) return;
+            new GameObject("Bio-Dome").AddComponent<DomeGame>();
+        }
+    }
+
     public enum DomeRegion
     {
         Rainforest,
