@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Color {
+public struct Color : IEquatable<Color> {
     public float r, g, b, a;
 
     public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
@@ -43,7 +43,7 @@ public struct Color {
         string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 }
 
-public struct Color32 {
+public struct Color32 : IEquatable<Color32> {
     public byte r, g, b, a;
 
     public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine;
 
-public struct Matrix4x4 {
+public struct Matrix4x4 : IEquatable<Matrix4x4> {
     public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
 
     public static Matrix4x4 zero => new Matrix4x4();

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Quaternion {
+public struct Quaternion : IEquatable<Quaternion> {
     public float x, y, z, w;
 
     public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Rect {
+public struct Rect : IEquatable<Rect> {
     public float x, y, width, height;
 
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Vector2 {
+public struct Vector2 : IEquatable<Vector2> {
     public float x, y;
 
     public Vector2(float x, float y) { this.x = x; this.y = y; }
@@ -45,7 +45,7 @@ public struct Vector2 {
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
 }
 
-public struct Vector2Int {
+public struct Vector2Int : IEquatable<Vector2Int> {
     public int x, y;
 
     public Vector2Int(int x, int y) { this.x = x; this.y = y; }

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Vector3 {
+public struct Vector3 : IEquatable<Vector3> {
     public float x, y, z;
 
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }

@@ -1,0 +1,174 @@
+using System.Collections.Generic;
+using UnityEngine;
+using static DomeShift.DomeStoryProps;
+namespace DomeShift {
+    /// <summary>
+    /// The greenhouse shell in layout units: a base, low perimeter walls with the south entrance,
+    /// and a stepped vault roof of RoofBays bays that the cutaway hides.
+    /// </summary>
+    internal sealed class DomeArchitecture {
+        private const float WallHeight = 1.1f;
+        private const float Gap = 2.2f;
+        private const int Segments = 8;
+        /// <summary>
+        /// Wall centre line: 0.5 outside the walkable box of DomeEnvironment.CanWalk (42.2, 31.2,
+        /// 67.1), so its inner face stays clear of the floor.
+        /// </summary>
+        private const float EdgeX = 42.7f;
+        private const float EdgeZ = 31.7f;
+        private const float EdgeSum = 67.8f;
+        private readonly Transform roof;
+
+        private DomeArchitecture(Transform roof) {
+            this.roof = roof;
+        }
+        public static DomeArchitecture Create(Transform parent, DomeEnvironment environment) {
+            Shader shader = Shader.Find("Standard");
+            Material stone = environment.Own(new Material(shader) { name = "Dome base", color = new Color32(118, 122, 112, 255) });
+            Material wall = environment.Own(new Material(shader) { name = "Dome wall", color = new Color32(196, 190, 170, 255) });
+            Material rib = environment.Own(new Material(shader) { name = "Dome rib", color = new Color32(236, 240, 236, 255) });
+            Material glass = null;
+            if (environment.Glazing) {
+                glass = environment.Own(new Material(shader) { name = "Dome glazing", color = new Color(.78f, .93f, .96f, environment.GlazingOpacity) });
+                // Transparent mode: blend by alpha, no depth writes, drawn in the transparent queue.
+                glass.SetFloat("_Mode", 3f);
+                glass.SetFloat("_SrcBlend", 5f);
+                glass.SetFloat("_DstBlend", 10f);
+                glass.SetFloat("_ZWrite", 0f);
+                glass.EnableKeyword("_ALPHABLEND_ON");
+                glass.renderQueue = 3000;
+            }
+            Transform root = Group(parent, "Dome architecture", Vector3.zero);
+            MeshObject(Group(root, "Base", Vector3.zero), environment.Own(Plinth(Octagon(43.9f, 32.9f, 69.5f), -.05f, -.8f)), stone);
+
+            Transform walls = Group(root, "Perimeter walls", Vector3.zero);
+            Vector2[] ring = Octagon(EdgeX, EdgeZ, EdgeSum);
+            for (int index = 0; index < ring.Length; index++) {
+                Vector2 start = ring[index], end = ring[(index + 1) % ring.Length];
+                // Index 6 is the south side, running west to east; it is split around the airlock.
+                if (index == 6) {
+                    WallPiece(walls, start, new Vector2(-Gap, start.y), wall);
+                    WallPiece(walls, new Vector2(Gap, end.y), end, wall);
+                } else WallPiece(walls, start, end, wall);
+            }
+            for (int side = -1; side <= 1; side += 2)
+                Box(walls, "Entrance post", new Vector3(side * Gap, 1.3f, -EdgeZ), new Vector3(.6f, 2.6f, .7f), rib);
+
+            Transform roof = Group(root, "Roof", Vector3.zero);
+            int bays = Mathf.Max(1, environment.RoofBays);
+            float span = EdgeX * 2f / bays;
+            // The middle bay (or pair) reaches RoofHeight; the outer bays step down to 72%.
+            float nearest = bays % 2 == 1 ? 0f : span * .5f, farthest = EdgeX - span * .5f;
+            float[] heights = new float[bays];
+            for (int bay = 0; bay < bays; bay++) {
+                float centre = -EdgeX + (bay + .5f) * span;
+                float step = farthest > nearest ? (Mathf.Abs(centre) - nearest) / (farthest - nearest) : 0f;
+                heights[bay] = Mathf.Lerp(environment.RoofHeight, WallHeight + (environment.RoofHeight - WallHeight) * .72f, step * step);
+            }
+            for (int bay = 0; bay < bays; bay++) {
+                float west = -EdgeX + bay * span, east = west + span, height = heights[bay];
+                Transform group = Group(roof, "Roof bay " + (bay + 1), Vector3.zero);
+                for (int segment = 0; segment < Segments; segment++) {
+                    Stick(group, "Rib", ArchPoint(west, height, segment), ArchPoint(west, height, segment + 1), .16f, rib);
+                    Stick(group, "Rib", ArchPoint(east, height, segment), ArchPoint(east, height, segment + 1), .16f, rib);
+                }
+                for (int segment = 2; segment < Segments; segment += 2)
+                    Stick(group, "Purlin", ArchPoint(west, height, segment), ArchPoint(east, height, segment), .1f, rib);
+                if (glass == null) continue;
+                // An end is glazed only where no neighbour at least as tall closes it.
+                bool westCap = bay == 0 || heights[bay - 1] < height - .01f;
+                bool eastCap = bay == bays - 1 || heights[bay + 1] < height - .01f;
+                Transform pane = Group(group, "Glass pane", Vector3.zero);
+                MeshObject(pane, environment.Own(Vault(west, east, height, westCap, eastCap)), glass)
+                    .shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+            }
+            return new DomeArchitecture(roof);
+        }
+        /// <summary>
+        /// Hides the whole roof, ribs and glass, while the walls and base stay.
+        /// </summary>
+        public void SetCutaway(bool cutaway) {
+            roof.gameObject.SetActive(!cutaway);
+        }
+        /// <summary>
+        /// Counter-clockwise corners of a box of half size (x, z) with its corners cut at
+        /// |x| + |z| = sum, starting on the east side.
+        /// </summary>
+        private static Vector2[] Octagon(float x, float z, float sum) {
+            return new[] {
+                new Vector2(x, x - sum), new Vector2(x, sum - x), new Vector2(sum - z, z), new Vector2(z - sum, z),
+                new Vector2(-x, sum - x), new Vector2(-x, x - sum), new Vector2(z - sum, -z), new Vector2(sum - z, -z)
+            };
+        }
+        private static void WallPiece(Transform parent, Vector2 start, Vector2 end, Material material) {
+            Vector2 run = end - start;
+            // Half a thickness past each end closes the corners.
+            Transform piece = Box(parent, "Wall", new Vector3((start.x + end.x) * .5f, (WallHeight - .3f) * .5f, (start.y + end.y) * .5f),
+                new Vector3(.5f, WallHeight + .3f, run.magnitude + .5f), material);
+            piece.localRotation = Quaternion.LookRotation(new Vector3(run.x, 0f, run.y));
+        }
+        /// <summary>
+        /// A point on the rib at x: a half ellipse across the depth, springing from the wall top.
+        /// </summary>
+        private static Vector3 ArchPoint(float x, float height, int segment) {
+            float angle = Mathf.PI * segment / Segments;
+            float halfDepth = Mathf.Min(EdgeZ, EdgeSum - Mathf.Abs(x));
+            return new Vector3(x, WallHeight + (height - WallHeight) * Mathf.Sin(angle), -halfDepth * Mathf.Cos(angle));
+        }
+        private static Mesh Vault(float west, float east, float height, bool westCap, bool eastCap) {
+            List<Vector3> vertices = new List<Vector3>();
+            List<int> triangles = new List<int>();
+            for (int segment = 0; segment <= Segments; segment++) {
+                vertices.Add(ArchPoint(west, height, segment));
+                vertices.Add(ArchPoint(east, height, segment));
+            }
+            for (int segment = 0; segment < Segments; segment++) {
+                int a = segment * 2;
+                // Outward winding: west k, west k+1, east k+1, then west k, east k+1, east k.
+                triangles.AddRange(new[] { a, a + 2, a + 3, a, a + 3, a + 1 });
+            }
+            if (westCap) Cap(vertices, triangles, west, 0, true);
+            if (eastCap) Cap(vertices, triangles, east, 1, false);
+            Mesh mesh = new Mesh { name = "Roof glazing", vertices = vertices.ToArray(), triangles = triangles.ToArray() };
+            mesh.RecalculateNormals();
+            return mesh;
+        }
+        private static void Cap(List<Vector3> vertices, List<int> triangles, float x, int first, bool west) {
+            int centre = vertices.Count;
+            vertices.Add(new Vector3(x, WallHeight, 0f));
+            for (int segment = 0; segment < Segments; segment++) {
+                int a = first + segment * 2, b = a + 2;
+                triangles.AddRange(west ? new[] { centre, b, a } : new[] { centre, a, b });
+            }
+        }
+        /// <summary>
+        /// A flat-topped slab over the ring: a top fan plus one outward quad per side.
+        /// </summary>
+        private static Mesh Plinth(Vector2[] ring, float top, float bottom) {
+            int count = ring.Length;
+            Vector3[] vertices = new Vector3[count * 5];
+            int[] triangles = new int[(count - 2) * 3 + count * 6];
+            for (int index = 0; index < count; index++) {
+                Vector2 a = ring[index], b = ring[(index + 1) % count];
+                vertices[index] = new Vector3(a.x, top, a.y);
+                int side = count + index * 4, t = (count - 2) * 3 + index * 6;
+                vertices[side] = vertices[index];
+                vertices[side + 1] = new Vector3(b.x, top, b.y);
+                vertices[side + 2] = new Vector3(b.x, bottom, b.y);
+                vertices[side + 3] = new Vector3(a.x, bottom, a.y);
+                triangles[t] = side; triangles[t + 1] = side + 1; triangles[t + 2] = side + 3;
+                triangles[t + 3] = side + 1; triangles[t + 4] = side + 2; triangles[t + 5] = side + 3;
+                if (index >= 2) { int f = (index - 2) * 3; triangles[f] = 0; triangles[f + 1] = index; triangles[f + 2] = index - 1; }
+            }
+            Mesh mesh = new Mesh { name = "Dome base", vertices = vertices, triangles = triangles };
+            mesh.RecalculateNormals();
+            return mesh;
+        }
+        private static MeshRenderer MeshObject(Transform item, Mesh mesh, Material material) {
+            item.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+            MeshRenderer renderer = item.gameObject.AddComponent<MeshRenderer>();
+            renderer.sharedMaterial = material;
+            return renderer;
+        }
+    }
+}
