@@ -39,10 +39,16 @@ namespace DomeShift {
                 glass.renderQueue = 3000;
             }
             Transform root = Group(parent, "Dome architecture", Vector3.zero);
-            MeshObject(Group(root, "Base", Vector3.zero), environment.Own(Plinth(Octagon(43.9f, 32.9f, 69.5f), -.05f, -.8f)), stone);
+            // A rectangular plinth just below the ground; the walls cut its corners.
+            Box(root, "Base", new Vector3(0f, -.42f, 0f), new Vector3(87.8f, .75f, 65.8f), stone);
 
             Transform walls = Group(root, "Perimeter walls", Vector3.zero);
-            Vector2[] ring = Octagon(EdgeX, EdgeZ, EdgeSum);
+            // Counter-clockwise from the east side; the corners are cut at |x| + |z| = EdgeSum.
+            const float CutX = EdgeSum - EdgeX, CutZ = EdgeSum - EdgeZ;
+            Vector2[] ring = {
+                new Vector2(EdgeX, -CutX), new Vector2(EdgeX, CutX), new Vector2(CutZ, EdgeZ), new Vector2(-CutZ, EdgeZ),
+                new Vector2(-EdgeX, CutX), new Vector2(-EdgeX, -CutX), new Vector2(-CutZ, -EdgeZ), new Vector2(CutZ, -EdgeZ)
+            };
             for (int index = 0; index < ring.Length; index++) {
                 Vector2 start = ring[index], end = ring[(index + 1) % ring.Length];
                 // Index 6 is the south side, running west to east; it is split around the airlock.
@@ -90,16 +96,6 @@ namespace DomeShift {
         public void SetCutaway(bool cutaway) {
             roof.gameObject.SetActive(!cutaway);
         }
-        /// <summary>
-        /// Counter-clockwise corners of a box of half size (x, z) with its corners cut at
-        /// |x| + |z| = sum, starting on the east side.
-        /// </summary>
-        private static Vector2[] Octagon(float x, float z, float sum) {
-            return new[] {
-                new Vector2(x, x - sum), new Vector2(x, sum - x), new Vector2(sum - z, z), new Vector2(z - sum, z),
-                new Vector2(-x, sum - x), new Vector2(-x, x - sum), new Vector2(z - sum, -z), new Vector2(sum - z, -z)
-            };
-        }
         private static void WallPiece(Transform parent, Vector2 start, Vector2 end, Material material) {
             Vector2 run = end - start;
             // Half a thickness past each end closes the corners.
@@ -140,29 +136,6 @@ namespace DomeShift {
                 int a = first + segment * 2, b = a + 2;
                 triangles.AddRange(west ? new[] { centre, b, a } : new[] { centre, a, b });
             }
-        }
-        /// <summary>
-        /// A flat-topped slab over the ring: a top fan plus one outward quad per side.
-        /// </summary>
-        private static Mesh Plinth(Vector2[] ring, float top, float bottom) {
-            int count = ring.Length;
-            Vector3[] vertices = new Vector3[count * 5];
-            int[] triangles = new int[(count - 2) * 3 + count * 6];
-            for (int index = 0; index < count; index++) {
-                Vector2 a = ring[index], b = ring[(index + 1) % count];
-                vertices[index] = new Vector3(a.x, top, a.y);
-                int side = count + index * 4, t = (count - 2) * 3 + index * 6;
-                vertices[side] = vertices[index];
-                vertices[side + 1] = new Vector3(b.x, top, b.y);
-                vertices[side + 2] = new Vector3(b.x, bottom, b.y);
-                vertices[side + 3] = new Vector3(a.x, bottom, a.y);
-                triangles[t] = side; triangles[t + 1] = side + 1; triangles[t + 2] = side + 3;
-                triangles[t + 3] = side + 1; triangles[t + 4] = side + 2; triangles[t + 5] = side + 3;
-                if (index >= 2) { int f = (index - 2) * 3; triangles[f] = 0; triangles[f + 1] = index; triangles[f + 2] = index - 1; }
-            }
-            Mesh mesh = new Mesh { name = "Dome base", vertices = vertices, triangles = triangles };
-            mesh.RecalculateNormals();
-            return mesh;
         }
         private static MeshRenderer MeshObject(Transform item, Mesh mesh, Material material) {
             item.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;

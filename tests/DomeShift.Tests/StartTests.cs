@@ -14,7 +14,7 @@ public class StartTests
         Assert.Equal(GamePhase.Title, game.Phase);
         Transform generated = game.transform.Find("Generated Bio-Dome");
         Assert.NotNull(generated.Find("Dome architecture"));
-        Assert.NotNull(generated.Find("Landscape"));
+        Assert.NotNull(generated.Find("Dome biomes").Find("Landscape"));
         Assert.NotNull(generated.Find("Shift equipment"));
         Assert.NotNull(generated.Find("Player"));
         Camera camera = Camera.main;
