@@ -39,8 +39,8 @@ namespace DomeShift {
                 glass.renderQueue = 3000;
             }
             Transform root = Group(parent, "Dome architecture", Vector3.zero);
-            // A rectangular plinth just below the ground; the walls cut its corners.
-            Box(root, "Base", new Vector3(0f, -.42f, 0f), new Vector3(87.8f, .75f, 65.8f), stone);
+            // A rectangular plinth below the lagoon's deepest basin; the walls cut its corners.
+            Box(root, "Base", new Vector3(0f, -1.2f, 0f), new Vector3(87.8f, .7f, 65.8f), stone);
 
             Transform walls = Group(root, "Perimeter walls", Vector3.zero);
             // Counter-clockwise from the east side; the corners are cut at |x| + |z| = EdgeSum.
@@ -57,6 +57,7 @@ namespace DomeShift {
                     WallPiece(walls, new Vector2(Gap, end.y), end, wall);
                 } else WallPiece(walls, start, end, wall);
             }
+            Box(walls, "Threshold", new Vector3(0f, -.4f, -EdgeZ), new Vector3(Gap * 2f, .9f, .5f), stone);
             for (int side = -1; side <= 1; side += 2)
                 Box(walls, "Entrance post", new Vector3(side * Gap, 1.3f, -EdgeZ), new Vector3(.6f, 2.6f, .7f), rib);
 
@@ -98,9 +99,9 @@ namespace DomeShift {
         }
         private static void WallPiece(Transform parent, Vector2 start, Vector2 end, Material material) {
             Vector2 run = end - start;
-            // Half a thickness past each end closes the corners.
-            Transform piece = Box(parent, "Wall", new Vector3((start.x + end.x) * .5f, (WallHeight - .3f) * .5f, (start.y + end.y) * .5f),
-                new Vector3(.5f, WallHeight + .3f, run.magnitude + .5f), material);
+            // Half a thickness past each end closes the corners; the foot reaches down to the base.
+            Transform piece = Box(parent, "Wall", new Vector3((start.x + end.x) * .5f, (WallHeight - .9f) * .5f, (start.y + end.y) * .5f),
+                new Vector3(.5f, WallHeight + .9f, run.magnitude + .5f), material);
             piece.localRotation = Quaternion.LookRotation(new Vector3(run.x, 0f, run.y));
         }
         /// <summary>

@@ -42,7 +42,8 @@ namespace DomeShift {
             water.EnableKeyword("_ALPHABLEND_ON");
             water.renderQueue = 3000;
             // A flat cylinder makes the elliptic sheet; SurfaceY's basin dips below it.
-            Cylinder(root, "Lagoon water", new Vector3(LagoonCentre.x, .03f, LagoonCentre.y), new Vector3(LagoonRadii.x * 2f, .02f, LagoonRadii.y * 2f), water);
+            Cylinder(root, "Lagoon water", new Vector3(LagoonCentre.x, .03f, LagoonCentre.y), new Vector3(LagoonRadii.x * 2f, .02f, LagoonRadii.y * 2f), water)
+                .GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             Transform landscape = Group(root, "Landscape", Vector3.zero);
             for (int index = 0; index < Colors.Length; index++) {
                 DomeRegion region = (DomeRegion)index;
@@ -63,9 +64,7 @@ namespace DomeShift {
         public static DomeBiomes Create(Transform parent, DomeEnvironment environment) {
             return new DomeBiomes(parent, environment);
         }
-        /// <summary>
-        /// Only open water blocks here; DomeEnvironment.CanWalk checks the walls.
-        /// </summary>
+        // Only open water blocks here; DomeEnvironment.CanWalk checks the walls.
         public bool CanWalk(Vector2 point) {
             return Lagoon(point) >= 1f;
         }
@@ -97,10 +96,7 @@ namespace DomeShift {
             }
             return keep;
         }
-        /// <summary>
-        /// Inside its region and the walls, 1.5 off the map's corridors, 2.5 off sites, spawn and
-        /// story points, and clear of the water.
-        /// </summary>
+        // Inside its region and the walls, 1.5 off the corridors, 2.5 off sites, spawn and story points, and dry.
         private static bool Fits(Vector2 point, DomeRegion region, List<Vector2> placed, float spacing) {
             float radius = Radii[(int)region], x = Mathf.Abs(point.x), z = point.y, keep = (2.5f + radius) * (2.5f + radius);
             if (DomeEnvironment.RegionAt(point) != region || x > 41.6f - radius || Mathf.Abs(z) > 30.6f - radius || x + Mathf.Abs(z) > 66.4f - radius * 1.42f ||
@@ -163,10 +159,7 @@ namespace DomeShift {
                     break;
             }
         }
-        /// <summary>
-        /// One mesh per region from 2-unit cells, corners clamped to the wall line and raised to
-        /// SurfaceY, so the ground shows the surface the player walks on.
-        /// </summary>
+        // One mesh per region from 2-unit cells whose corners sit on SurfaceY, clamped to the wall line.
         private void BuildGround(Transform parent) {
             List<Vector3>[] vertices = new List<Vector3>[Colors.Length];
             List<int>[] triangles = new List<int>[Colors.Length];
