@@ -7,24 +7,14 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         float[] data;
-        public int samples { get; private set; }
         public int channels { get; private set; }
-        public int frequency { get; private set; }
-        public float length => frequency == 0 ? 0f : samples / (float)frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency,
-                data = new float[lengthSamples * channels] };
+            new AudioClip { name = name, channels = channels, data = new float[lengthSamples * channels] };
 
         public bool SetData(float[] values, int offsetSamples)
         {
             Array.Copy(values, 0, data, offsetSamples * channels, Math.Min(values.Length, data.Length - offsetSamples * channels));
-            return true;
-        }
-
-        public bool GetData(float[] values, int offsetSamples)
-        {
-            Array.Copy(data, offsetSamples * channels, values, 0, Math.Min(values.Length, data.Length - offsetSamples * channels));
             return true;
         }
     }
@@ -32,7 +22,6 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         public bool playOnAwake { get; set; } = true;
-        public AudioClip clip { get; set; }
         public void PlayOneShot(AudioClip clip) { if (clip) EngineHost.sounds.Add(clip.name); }
     }
 }

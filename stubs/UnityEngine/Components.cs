@@ -9,34 +9,15 @@ namespace UnityEngine
     {
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
+        public float fieldOfView { get; } = 60f;
         public float nearClipPlane { get; set; } = .3f;
         public float farClipPlane { get; set; } = 1000f;
         public bool allowMSAA { get; set; } = true;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; }
         public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
-        public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
         public float aspect => Screen.height == 0 ? 0f : Screen.width / (float)Screen.height;
-
-        /// <summary>The first enabled camera tagged MainCamera.</summary>
-        public static Camera main
-        {
-            get
-            {
-                Camera found = null;
-                void Visit(Transform t)
-                {
-                    if (found != null) return;
-                    Camera camera = t.gameObject.GetComponent<Camera>();
-                    if (camera != null && camera.isActiveAndEnabled && t.gameObject.tag == "MainCamera") found = camera;
-                    for (int i = 0; i < t.childCount; i++) Visit(t.GetChild(i));
-                }
-                foreach (GameObject root in Engine.Roots.ToArray()) Visit(root.transform);
-                return found;
-            }
-        }
 
         /// <summary>Pixels from the bottom-left corner; z is the distance in front along forward.</summary>
         public Vector3 WorldToScreenPoint(Vector3 world)
@@ -68,7 +49,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
     }
@@ -82,7 +62,6 @@ namespace UnityEngine
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
         public Vector3[] normals { get; private set; } = new Vector3[0];
-        public Color[] colors { get; set; } = new Color[0];
 
         /// <summary>Area-weighted vertex normals from the triangles' winding.</summary>
         public void RecalculateNormals()
@@ -113,16 +92,13 @@ namespace UnityEngine
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly HashSet<string> keywords = new HashSet<string>();
-        public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetFloat(string property, float value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out float v) ? v : 0f;
         public void SetColor(string property, Color value) => colors[property] = value;
         public Color GetColor(string property) => colors.TryGetValue(property, out Color c) ? c : Color.white;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public class Texture : Object { }

@@ -36,7 +36,6 @@ namespace UnityEngine
     public sealed class GUIContent
     {
         public static GUIContent none { get; } = new GUIContent();
-        public string text { get; set; } = "";
     }
 
     public static class GUIUtility
@@ -67,13 +66,10 @@ namespace UnityEngine
         public static GUISkin skin => defaultSkin ??= new GUISkin();
         public static Color color { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         static bool Pressed(Rect position) =>
             Event.current.type == EventType.MouseDown && Event.current.button == 0 && position.Contains(Event.current.mousePosition);
-
-        public static void Label(Rect position, string text) => Label(position, text, skin.label);
 
         public static void Label(Rect position, string text, GUIStyle style)
         {

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: scalar maths and Perlin noise. Written for DomeShift from its callers; not Unity's code.
 using System;
-using System.Linq;
 
 namespace UnityEngine;
 
@@ -9,34 +8,21 @@ public static class Mathf {
     public const float Deg2Rad = PI / 180f;
     public const float Rad2Deg = 180f / PI;
     public const float Epsilon = 1.17549435E-38f;
-    public const float Infinity = float.PositiveInfinity;
 
     public static float Sin(float f) => MathF.Sin(f);
     public static float Cos(float f) => MathF.Cos(f);
     public static float Tan(float f) => MathF.Tan(f);
-    public static float Asin(float f) => MathF.Asin(f);
-    public static float Acos(float f) => MathF.Acos(f);
-    public static float Atan(float f) => MathF.Atan(f);
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
     public static float Sqrt(float f) => MathF.Sqrt(f);
     public static float Abs(float f) => Math.Abs(f);
-    public static int Abs(int i) => Math.Abs(i);
     public static float Min(float a, float b) => a < b ? a : b;
     public static int Min(int a, int b) => a < b ? a : b;
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
-    public static float Min(params float[] values) => values.Length == 0 ? 0f : values.Min();
-    public static float Max(params float[] values) => values.Length == 0 ? 0f : values.Max();
     public static float Pow(float f, float p) => MathF.Pow(f, p);
-    public static float Exp(float p) => MathF.Exp(p);
-    public static float Log(float f) => MathF.Log(f);
-    public static float Floor(float f) => MathF.Floor(f);
-    public static float Ceil(float f) => MathF.Ceiling(f);
     public static float Round(float f) => MathF.Round(f);
-    public static int FloorToInt(float f) => (int)MathF.Floor(f);
     public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
     public static int RoundToInt(float f) => (int)MathF.Round(f);
-    public static float Sign(float f) => f >= 0f ? 1f : -1f;
 
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
     public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
@@ -45,10 +31,6 @@ public static class Mathf {
     public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
     public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
     public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0f, length);
-    public static float PingPong(float t, float length) {
-        t = Repeat(t, length * 2f);
-        return length - Math.Abs(t - length);
-    }
     public static float SmoothStep(float from, float to, float t) {
         t = Clamp01(t);
         t = -2f * t * t * t + 3f * t * t;
@@ -56,12 +38,6 @@ public static class Mathf {
     }
     public static bool Approximately(float a, float b) =>
         Math.Abs(b - a) < Max(1e-6f * Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-    public static float MoveTowards(float current, float target, float maxDelta) =>
-        Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-    public static float DeltaAngle(float current, float target) {
-        float delta = Repeat(target - current, 360f);
-        return delta > 180f ? delta - 360f : delta;
-    }
 
     // 2D gradient noise on a fixed lattice: 0.5 at integer points, within [0, 1].
     static readonly int[] Perm = BuildPermutation();

@@ -3,21 +3,13 @@ using System;
 
 namespace UnityEngine;
 
-public struct Matrix4x4 : IEquatable<Matrix4x4> {
+public struct Matrix4x4 {
     public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
 
     public static Matrix4x4 zero => new Matrix4x4();
     public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
     public static Matrix4x4 Scale(Vector3 s) => new Matrix4x4 { m00 = s.x, m11 = s.y, m22 = s.z, m33 = 1f };
-
-    public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
-        Vector3 r = q * Vector3.right * s.x, u = q * Vector3.up * s.y, f = q * Vector3.forward * s.z;
-        return new Matrix4x4 {
-            m00 = r.x, m10 = r.y, m20 = r.z, m01 = u.x, m11 = u.y, m21 = u.z,
-            m02 = f.x, m12 = f.y, m22 = f.z, m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1f
-        };
-    }
 
     // Row-major copies of the 16 values.
     float[] ToArray() => new[] { m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33 };
@@ -51,25 +43,11 @@ public struct Matrix4x4 : IEquatable<Matrix4x4> {
         }
     }
 
-    public Vector3 MultiplyPoint(Vector3 p) {
-        float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-        Vector3 v = MultiplyPoint3x4(p);
-        return w == 0f || w == 1f ? v : v / w;
-    }
     public Vector3 MultiplyPoint3x4(Vector3 p) => MultiplyVector(p) + new Vector3(m03, m13, m23);
     public Vector3 MultiplyVector(Vector3 v) => new Vector3(
         m00 * v.x + m01 * v.y + m02 * v.z,
         m10 * v.x + m11 * v.y + m12 * v.z,
         m20 * v.x + m21 * v.y + m22 * v.z);
-
-    public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs) {
-        float[] a = lhs.ToArray(), b = rhs.ToArray(), m = new float[16];
-        for (int i = 0; i < 16; i++) {
-            int r = i / 4 * 4, c = i % 4;
-            m[i] = a[r] * b[c] + a[r + 1] * b[4 + c] + a[r + 2] * b[8 + c] + a[r + 3] * b[12 + c];
-        }
-        return FromArray(m);
-    }
 
     // Approximate, as Unity's: each column's squared distance below 1e-10.
     public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) {
@@ -83,8 +61,8 @@ public struct Matrix4x4 : IEquatable<Matrix4x4> {
     }
     public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !(lhs == rhs);
 
-    public bool Equals(Matrix4x4 other) => ((ReadOnlySpan<float>)ToArray()).SequenceEqual(other.ToArray());
-    public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
+    public override bool Equals(object other) =>
+        other is Matrix4x4 m && ((ReadOnlySpan<float>)ToArray()).SequenceEqual(m.ToArray());
     public override int GetHashCode() {
         var h = new HashCode();
         foreach (float f in ToArray()) h.Add(f);

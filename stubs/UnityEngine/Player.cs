@@ -77,7 +77,6 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out int v) ? v : defaultValue;
         public static void SetInt(string key, int value) => Values[key] = value;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
 
         public static void Save()
         {

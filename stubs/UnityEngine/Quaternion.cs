@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine: rotations. Written for DomeShift from its callers; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Quaternion : IEquatable<Quaternion> {
+public struct Quaternion {
     public float x, y, z, w;
 
     public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
@@ -20,7 +19,6 @@ public struct Quaternion : IEquatable<Quaternion> {
 
     public static Quaternion Euler(float x, float y, float z) =>
         Normalized(AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward));
-    public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
     public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
     public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) {
@@ -53,21 +51,6 @@ public struct Quaternion : IEquatable<Quaternion> {
 
     public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
-    public Vector3 eulerAngles {
-        get {
-            Vector3 r = this * Vector3.right, u = this * Vector3.up, f = this * Vector3.forward;
-            float ex = MathF.Asin(Math.Clamp(-f.y, -1f, 1f)), ey, ez;
-            if (MathF.Abs(f.y) < 0.99999f) {
-                ey = MathF.Atan2(f.x, f.z);
-                ez = MathF.Atan2(r.y, u.y);
-            } else {
-                ey = MathF.Atan2(-r.z, r.x);
-                ez = 0f;
-            }
-            return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
-        }
-    }
-
     public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
         a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
         a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
@@ -83,18 +66,9 @@ public struct Quaternion : IEquatable<Quaternion> {
     public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
     public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
-    public bool Equals(Quaternion other) =>
-        x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-    public override bool Equals(object other) => other is Quaternion q && Equals(q);
+    public override bool Equals(object other) =>
+        other is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
     public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-    public override string ToString() =>
-        string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
-
-    static float Wrap(float degrees) {
-        degrees %= 360f;
-        if (degrees < 0f) degrees += 360f;
-        return degrees >= 360f ? 0f : degrees;
-    }
 
     static Quaternion Normalized(Quaternion q) {
         float n = MathF.Sqrt(Dot(q, q));

@@ -1,41 +1,27 @@
 // Stand-in for the Unity engine: rectangles. Written for DomeShift from its callers; not Unity's code.
 using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Rect : IEquatable<Rect> {
+public struct Rect {
     public float x, y, width, height;
 
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
-    public static Rect zero => new Rect(0f, 0f, 0f, 0f);
     public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
-    public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
-    public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-    public Vector2 center {
-        get => new Vector2(x + width * 0.5f, y + height * 0.5f);
-        set { x = value.x - width * 0.5f; y = value.y - height * 0.5f; }
-    }
-    public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
-    public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
-    public float xMin { get => x; set { float right = x + width; x = value; width = right - value; } }
-    public float yMin { get => y; set { float top = y + height; y = value; height = top - value; } }
-    public float xMax { get => x + width; set => width = value - x; }
-    public float yMax { get => y + height; set => height = value - y; }
+    public Vector2 center => new Vector2(x + width * 0.5f, y + height * 0.5f);
+    public float xMin => x;
+    public float yMin => y;
+    public float xMax => x + width;
+    public float yMax => y + height;
 
     public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-    public bool Contains(Vector3 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-    public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
 
     public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
     public static bool operator !=(Rect a, Rect b) => !(a == b);
 
-    public bool Equals(Rect o) => x.Equals(o.x) && y.Equals(o.y) && width.Equals(o.width) && height.Equals(o.height);
-    public override bool Equals(object other) => other is Rect r && Equals(r);
+    public override bool Equals(object other) =>
+        other is Rect o && x.Equals(o.x) && y.Equals(o.y) && width.Equals(o.width) && height.Equals(o.height);
     public override int GetHashCode() => HashCode.Combine(x, y, width, height);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture,
-        "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 }

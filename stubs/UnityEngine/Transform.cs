@@ -29,7 +29,6 @@ namespace UnityEngine
         public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
@@ -49,19 +48,11 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRotation) * (inParent - localPosition), localScale);
         }
 
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 local = localRotation * Vector3.Scale(localScale, vector);
-            return parent == null ? local : parent.TransformVector(local);
-        }
-
         public Vector3 InverseTransformVector(Vector3 vector)
         {
             Vector3 inParent = parent == null ? vector : parent.InverseTransformVector(vector);
             return Divide(Quaternion.Inverse(localRotation) * inParent, localScale);
         }
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {

@@ -95,7 +95,7 @@ public class ScreenTests
     public void CameraModesRoofAndZoomEachKeepTheirOwnFraming()
     {
         DomeGame game = StartShift();
-        Camera camera = Camera.main;
+        Camera camera = game.transform.Find("Dome Camera").GetComponent<Camera>();
         Quaternion follow = camera.transform.rotation;
         EngineHost.Press(KeyCode.C);
         Assert.True(game.Overview);
@@ -164,7 +164,7 @@ public class ScreenTests
     public void CameraRigClampsZoomPerModeAndIgnoresInputOnTheTitleAndUnderTheMap()
     {
         DomeGame game = Play.Start();
-        Camera camera = Camera.main;
+        Camera camera = game.transform.Find("Dome Camera").GetComponent<Camera>();
         (float size, Quaternion rotation) title = (camera.orthographicSize, camera.transform.rotation);
         EngineHost.Scroll(8);
         EngineHost.Drag(1, 640f, 400f, 760f, 360f);

@@ -17,7 +17,7 @@ public class StartTests
         Assert.NotNull(generated.Find("Dome biomes").Find("Landscape"));
         Assert.NotNull(generated.Find("Shift equipment"));
         Assert.NotNull(generated.Find("Player"));
-        Camera camera = Camera.main;
+        Camera camera = game.transform.Find("Dome Camera").GetComponent<Camera>();
         Assert.True(camera.orthographic);
         // The title camera looks down at the dome from the south-east.
         Assert.True(camera.WorldToScreenPoint(generated.position).z > 0f);
