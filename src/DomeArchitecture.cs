@@ -28,16 +28,8 @@ namespace DomeShift {
             Material wall = environment.Own(new Material(shader) { name = "Dome wall", color = new Color32(196, 190, 170, 255) });
             Material rib = environment.Own(new Material(shader) { name = "Dome rib", color = new Color32(236, 240, 236, 255) });
             Material glass = null;
-            if (environment.Glazing) {
-                glass = environment.Own(new Material(shader) { name = "Dome glazing", color = new Color(.78f, .93f, .96f, environment.GlazingOpacity) });
-                // Transparent mode: blend by alpha, no depth writes, drawn in the transparent queue.
-                glass.SetFloat("_Mode", 3f);
-                glass.SetFloat("_SrcBlend", 5f);
-                glass.SetFloat("_DstBlend", 10f);
-                glass.SetFloat("_ZWrite", 0f);
-                glass.EnableKeyword("_ALPHABLEND_ON");
-                glass.renderQueue = 3000;
-            }
+            if (environment.Glazing)
+                glass = SeeThrough(environment.Own(new Material(shader) { name = "Dome glazing", color = new Color(.78f, .93f, .96f, environment.GlazingOpacity) }));
             Transform root = Group(parent, "Dome architecture", Vector3.zero);
             // A rectangular plinth below the lagoon's deepest basin; the walls cut its corners.
             Box(root, "Base", new Vector3(0f, -1.2f, 0f), new Vector3(87.8f, .7f, 65.8f), stone);
@@ -90,6 +82,19 @@ namespace DomeShift {
                     .shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             }
             return new DomeArchitecture(roof);
+        }
+        /// <summary>
+        /// Standard shader transparent mode: blend by the colour's alpha, no depth writes, drawn in
+        /// the transparent queue.
+        /// </summary>
+        internal static Material SeeThrough(Material material) {
+            material.SetFloat("_Mode", 3f);
+            material.SetFloat("_SrcBlend", 5f);
+            material.SetFloat("_DstBlend", 10f);
+            material.SetFloat("_ZWrite", 0f);
+            material.EnableKeyword("_ALPHABLEND_ON");
+            material.renderQueue = 3000;
+            return material;
         }
         /// <summary>
         /// Hides the whole roof, ribs and glass, while the walls and base stay.

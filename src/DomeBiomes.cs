@@ -37,10 +37,7 @@ namespace DomeShift {
             metal = Paint("Alloy", new Color32(150, 170, 184, 255)); dark = Paint("Graphite", new Color32(40, 52, 60, 255));
             Transform root = Group(parent, "Dome biomes", Vector3.zero);
             BuildGround(Group(root, "Ground", Vector3.zero));
-            Material water = Paint("Lagoon water", new Color(.2f, .55f, .78f, .72f));
-            water.SetFloat("_Mode", 3f); water.SetFloat("_SrcBlend", 5f); water.SetFloat("_DstBlend", 10f); water.SetFloat("_ZWrite", 0f);
-            water.EnableKeyword("_ALPHABLEND_ON");
-            water.renderQueue = 3000;
+            Material water = DomeArchitecture.SeeThrough(Paint("Lagoon water", new Color(.2f, .55f, .78f, .72f)));
             // A flat cylinder makes the elliptic sheet; SurfaceY's basin dips below it.
             Cylinder(root, "Lagoon water", new Vector3(LagoonCentre.x, .03f, LagoonCentre.y), new Vector3(LagoonRadii.x * 2f, .02f, LagoonRadii.y * 2f), water)
                 .GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
