@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; } = 60f;
         public float nearClipPlane { get; set; } = .3f;
         public float farClipPlane { get; set; } = 1000f;
         public bool allowMSAA { get; set; } = true;
@@ -19,12 +18,14 @@ namespace UnityEngine
         public int pixelHeight => Screen.height;
         public float aspect => Screen.height == 0 ? 0f : Screen.width / (float)Screen.height;
 
-        /// <summary>Pixels from the bottom-left corner; z is the distance in front along forward.</summary>
+        /// <summary>
+        /// The orthographic projection the game uses: pixels from the bottom-left corner; z is the
+        /// distance in front along forward.
+        /// </summary>
         public Vector3 WorldToScreenPoint(Vector3 world)
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (world - transform.position);
-            float halfHeight = orthographic ? orthographicSize : local.z * Mathf.Tan(fieldOfView * .5f * Mathf.Deg2Rad);
-            if (halfHeight == 0f) halfHeight = 1e-6f;
+            float halfHeight = orthographicSize;
             float x = (local.x / (halfHeight * aspect) + 1f) * .5f * Screen.width;
             float y = (local.y / halfHeight + 1f) * .5f * Screen.height;
             return new Vector3(x, y, local.z);
