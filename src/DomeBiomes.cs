@@ -8,13 +8,7 @@ namespace DomeShift {
     internal sealed class DomeBiomes {
         // West of the relay at (3.7, 18.5), so every site and story point stays on dry ground.
         private static readonly Vector2 LagoonCentre = new Vector2(-2f, 24.5f), LagoonRadii = new Vector2(8f, 5f);
-        // Indexed by DomeRegion: the map's colour, base piece count, footprint radius and name.
-        private static readonly Color32[] Colors = {
-            new Color32(119, 211, 157, 255), new Color32(106, 202, 227, 255), new Color32(118, 197, 169, 255),
-            new Color32(222, 198, 121, 255), new Color32(180, 208, 115, 255), new Color32(190, 181, 145, 255),
-            new Color32(230, 173, 133, 255), new Color32(188, 220, 118, 255), new Color32(197, 182, 211, 255),
-            new Color32(159, 182, 212, 255)
-        };
+        // Indexed by DomeRegion: base piece count, footprint radius and name.
         private static readonly int[] Counts = { 24, 8, 14, 16, 12, 14, 12, 8, 6, 6 };
         private static readonly float[] Radii = { 1.5f, 1f, 1.4f, .6f, 1.2f, 1.1f, 1.8f, 2.8f, 2f, 1.6f };
         private static readonly string[] Names = { "Rainforest tree", "Shore palm", "Mangrove", "Savanna grass",
@@ -42,7 +36,7 @@ namespace DomeShift {
             Cylinder(root, "Lagoon water", new Vector3(LagoonCentre.x, .03f, LagoonCentre.y), new Vector3(LagoonRadii.x * 2f, .02f, LagoonRadii.y * 2f), water)
                 .GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             Transform landscape = Group(root, "Landscape", Vector3.zero);
-            for (int index = 0; index < Colors.Length; index++) {
+            for (int index = 0; index < Counts.Length; index++) {
                 DomeRegion region = (DomeRegion)index;
                 Transform group = Group(landscape, DomeEnvironment.RegionName(region), Vector3.zero);
                 int count = Mathf.RoundToInt(Counts[index] * environment.VegetationDensity * environment.DensityFor(region));
@@ -158,8 +152,8 @@ namespace DomeShift {
         }
         // One mesh per region from 2-unit cells whose corners sit on SurfaceY, clamped to the wall line.
         private void BuildGround(Transform parent) {
-            List<Vector3>[] vertices = new List<Vector3>[Colors.Length];
-            List<int>[] triangles = new List<int>[Colors.Length];
+            List<Vector3>[] vertices = new List<Vector3>[Counts.Length];
+            List<int>[] triangles = new List<int>[Counts.Length];
             for (float x = -43f; x < 43f; x += 2f)
                 for (float z = -32f; z < 32f; z += 2f) {
                     if (Mathf.Abs(x + 1f) + Mathf.Abs(z + 1f) > 69.8f) continue;
@@ -167,14 +161,14 @@ namespace DomeShift {
                     vertices[region].AddRange(new[] { Corner(x, z), Corner(x, z + 2f), Corner(x + 2f, z + 2f), Corner(x + 2f, z) });
                     (triangles[region] ??= new List<int>()).AddRange(new[] { first, first + 1, first + 2, first, first + 2, first + 3 });
                 }
-            for (int region = 0; region < Colors.Length; region++) {
+            for (int region = 0; region < Counts.Length; region++) {
                 if (vertices[region] == null) continue;
                 string name = DomeEnvironment.RegionName((DomeRegion)region) + " ground";
                 Mesh mesh = environment.Own(new Mesh { name = name, vertices = vertices[region].ToArray(), triangles = triangles[region].ToArray() });
                 mesh.RecalculateNormals();
                 GameObject tile = Group(parent, name, Vector3.zero).gameObject;
                 tile.AddComponent<MeshFilter>().sharedMesh = mesh;
-                tile.AddComponent<MeshRenderer>().sharedMaterial = Paint(name, Colors[region]);
+                tile.AddComponent<MeshRenderer>().sharedMaterial = Paint(name, GroundColor((DomeRegion)region));
             }
         }
         private Vector3 Corner(float x, float z) {
@@ -185,6 +179,11 @@ namespace DomeShift {
             x -= x > 0f ? excess : -excess;
             z -= z > 0f ? excess : -excess;
             return new Vector3(x, SurfaceY(new Vector2(x, z)), z);
+        }
+        // The map's colour for the region.
+        private static Color GroundColor(DomeRegion region) {
+            foreach (DomeHud.MapRegion plan in DomeHud.RegionPlans) if (plan.Region == region) return plan.Color;
+            return Color.white;
         }
         private Material Paint(string name, Color color) {
             return environment.Own(new Material(Shader.Find("Standard")) { name = "Biome " + name, color = color });

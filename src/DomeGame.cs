@@ -17,8 +17,8 @@ namespace DomeShift
         const string MuteKey = "DomeShift.Muted";
         enum RunMode { Challenge, Explore, Story }
 
-        static readonly string[] StationNames = { "Generator", "Cooling", "Hydroponics" };
-        static readonly string[] PartNames = { "Fuse", "Mesh filter", "Seed pack" };
+        internal static readonly string[] StationNames = { "Generator", "Cooling", "Hydroponics" };
+        internal static readonly string[] PartNames = { "Fuse", "Mesh filter", "Seed pack" };
         static readonly string[] Repairs =
         {
             "Power's back. Good news for everything that was blinking.",

@@ -64,7 +64,7 @@ internal sealed partial class DomeHud
     /// Bounds are min/max corners. ThornScrub and FogDesert share the right middle column, split at
     /// 0 with a 0.35 gap on each side.
     /// </summary>
-    static readonly MapRegion[] RegionPlans =
+    internal static readonly MapRegion[] RegionPlans =
     {
         new MapRegion(DomeRegion.Rainforest,
             Rect.MinMaxRect(-42f, 12f, -15f, 31f), new Color32(119, 211, 157, 255), true),
@@ -135,7 +135,7 @@ internal sealed partial class DomeHud
         }
     }
 
-    readonly struct MapRegion
+    internal readonly struct MapRegion
     {
         public readonly DomeRegion Region;
         public readonly Rect Bounds;

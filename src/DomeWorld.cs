@@ -5,8 +5,6 @@ namespace DomeShift {
     /// Stations, spare stands, airlock and the player's crew models, in layout coordinates.
     /// </summary>
     internal sealed class DomeWorld {
-        private static readonly string[] StationNames = { "Generator", "Cooling", "Hydroponics" };
-        private static readonly string[] PartNames = { "Fuse", "Mesh filter", "Seed pack" };
         // Footprints as DomeGame.Obstacles pads them; heights stay under DomeGame's marker labels.
         private static readonly float[] HalfWidths = { 1.17f, 1.1f, 1.35f };
         private static readonly float[] HalfDepths = { 0.65f, 0.81f, 0.67f };
@@ -35,11 +33,11 @@ namespace DomeShift {
             Material metal = Paint("Station alloy", new Color32(121, 151, 143, 255));
             equipment = Group(root, "Shift equipment", Vector3.zero);
             for (int index = 0; index < 3; index++) {
-                Material accent = Paint(PartNames[index], DomeGame.PartColors[index]);
+                Material accent = Paint(DomeGame.PartNames[index], DomeGame.PartColors[index]);
                 // Each station owns its status material, so Tick can light one without the others.
-                status[index] = Paint(StationNames[index] + " status", Offline, true);
+                status[index] = Paint(DomeGame.StationNames[index] + " status", Offline, true);
                 Station(index, frame, dark, metal, accent);
-                Transform stand = Place(PartNames[index] + " stand", DomeEnvironment.Site(index + 3));
+                Transform stand = Place(DomeGame.PartNames[index] + " stand", DomeEnvironment.Site(index + 3));
                 Box(stand, "Pedestal", new Vector3(0f, 0.4f, 0f), new Vector3(0.5f, 0.8f, 0.5f), dark);
                 Box(stand, "Tray", new Vector3(0f, 0.84f, 0f), new Vector3(0.88f, 0.08f, 0.88f), metal);
                 parts[index] = index == 0 ? Cylinder(stand, "Fuse", new Vector3(0f, 1.03f, 0f), new Vector3(0.16f, 0.3f, 0.16f), accent)
@@ -98,7 +96,7 @@ namespace DomeShift {
         }
         private void Station(int index, Material frame, Material dark, Material metal, Material accent) {
             float width = HalfWidths[index] * 2f, depth = HalfDepths[index] * 2f, height = Heights[index];
-            Transform station = Place(StationNames[index], DomeEnvironment.Site(index) + new Vector2(0f, Offsets[index]));
+            Transform station = Place(DomeGame.StationNames[index], DomeEnvironment.Site(index) + new Vector2(0f, Offsets[index]));
             Box(station, "Plinth", new Vector3(0f, 0.09f, 0f), new Vector3(width, 0.18f, depth), dark);
             Box(station, "Housing", new Vector3(0f, (height + 0.06f) * 0.5f, 0f), new Vector3(width - 0.14f, height - 0.3f, depth - 0.14f), frame);
             Box(station, "Trim", new Vector3(0f, height - 0.06f, 0f), new Vector3(width - 0.08f, 0.12f, depth - 0.08f), accent);
