@@ -22,7 +22,8 @@ while ((line = Console.ReadLine()) != null)
     string[] word = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (word.Length == 0) continue;
     float F(int i) => float.Parse(word[i], CultureInfo.InvariantCulture);
-    KeyCode[] Keys(int from, int to) => word[from..to].Select(k => Enum.Parse<KeyCode>(k, true)).ToArray();
+    // Enum.Parse also takes numbers, which are not KeyCode names.
+    KeyCode[] Keys(int from, int to) => word[from..to].Select(k => char.IsLetter(k[0]) ? Enum.Parse<KeyCode>(k, true) : throw new ArgumentException("not a key name: " + k)).ToArray();
     try
     {
         switch (word[0])

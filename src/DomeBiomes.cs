@@ -115,7 +115,7 @@ namespace DomeShift {
                     for (int frond = 0; frond < 4; frond++) Leaf(piece, "Frond", top, top + Ring(frond, 4, 1.3f, -.4f), .35f, canopy);
                     break;
                 case DomeRegion.MangroveWetlands:
-                    for (int stem = 0; stem < 4; stem++) Stick(piece, "Prop root", Ring(stem, 4, .9f, 0f), V(0f, 1f, 0f), .1f, bark);
+                    for (int stem = 0; stem < 4; stem++) Stick(piece, "Prop root", Ring(stem, 4, .9f, 0f), V(0f, 1.4f, 0f), .1f, bark);
                     Sphere(piece, "Canopy", V(0f, 1.9f, 0f), V(2.4f, 1.1f, 2.4f), leaf);
                     break;
                 case DomeRegion.Savanna:
@@ -124,7 +124,7 @@ namespace DomeShift {
                 case DomeRegion.Orchard:
                     Cylinder(piece, "Trunk", V(0f, .8f, 0f), V(.22f, 1.6f, .22f), bark);
                     Sphere(piece, "Canopy", V(0f, 2f, 0f), V(1.8f, 1.5f, 1.8f), canopy);
-                    for (int fruit = 0; fruit < 3; fruit++) Sphere(piece, "Fruit", Ring(fruit, 3, .75f, 1.9f), Vector3.one * .24f, accent);
+                    for (int fruit = 0; fruit < 3; fruit++) Sphere(piece, "Fruit", Ring(fruit, 3, .9f, 1.9f), Vector3.one * .24f, accent);
                     break;
                 case DomeRegion.ThornScrub:
                     Sphere(piece, "Bush", V(0f, .45f, 0f), V(1.6f, .9f, 1.3f), thorn);

@@ -609,7 +609,7 @@ namespace DomeShift
             {
                 for (int index = 0; index < story.Total; index++)
                 {
-                    // Finished tasks stay labelled while the player stands at them.
+                    // Blocked tasks stay labelled while the player stands at them.
                     if (!story.IsOpen(index) && nearby != index) continue;
                     DomeStory.Task task = story.Target(index);
                     DrawMarker(task.Point, 1.85f, task.Name, DomeStory.Accent, nearby == index, scale);

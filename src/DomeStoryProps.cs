@@ -345,9 +345,11 @@ namespace DomeShift {
             Collider physics = shape.GetComponent<Collider>();
             if (physics != null) {
                 // Destroy is deferred to the end of the frame, so the collider is disabled first
-                // to keep the prop out of physics and raycasts this frame.
+                // to keep the prop out of physics and raycasts this frame. The edit-mode preview
+                // builds shapes too, and there only DestroyImmediate may be called.
                 physics.enabled = false;
-                Object.Destroy(physics);
+                if (Application.IsPlaying(shape)) Object.Destroy(physics);
+                else Object.DestroyImmediate(physics);
             }
             shape.GetComponent<MeshRenderer>().sharedMaterial = material;
             return shape.transform;

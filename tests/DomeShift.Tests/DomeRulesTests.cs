@@ -56,6 +56,7 @@ public class DomeRulesTests
         Light sun = generated.Find("Preview sunlight").GetComponent<Light>();
         Assert.Equal(LightType.Directional, sun.type);
         Assert.True(generated.Find("Dome architecture").Find("Roof").gameObject.activeSelf);
+        Assert.DoesNotContain(Descendants(generated), t => t.GetComponent<Collider>() != null);   // edit mode refuses Destroy
 
         Edit(env, "sceneCutaway", "true");
         Assert.False(Generated(env).Find("Dome architecture").Find("Roof").gameObject.activeSelf);
