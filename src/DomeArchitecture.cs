@@ -14,9 +14,9 @@ namespace DomeShift {
         /// Wall centre line: 0.5 outside the walkable box of DomeEnvironment.CanWalk (42.2, 31.2,
         /// 67.1), so its inner face stays clear of the floor.
         /// </summary>
-        private const float EdgeX = 42.7f;
-        private const float EdgeZ = 31.7f;
-        private const float EdgeSum = 67.8f;
+        internal const float EdgeX = 42.7f;
+        internal const float EdgeZ = 31.7f;
+        internal const float EdgeSum = 67.8f;
         private readonly Transform roof;
 
         private DomeArchitecture(Transform roof) {

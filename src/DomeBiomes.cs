@@ -154,8 +154,8 @@ namespace DomeShift {
         private void BuildGround(Transform parent) {
             List<Vector3>[] vertices = new List<Vector3>[Counts.Length];
             List<int>[] triangles = new List<int>[Counts.Length];
-            for (float x = -43f; x < 43f; x += 2f)
-                for (float z = -32f; z < 32f; z += 2f) {
+            for (float x = -DomeEnvironment.HalfWidth; x < DomeEnvironment.HalfWidth; x += 2f)
+                for (float z = -DomeEnvironment.HalfDepth; z < DomeEnvironment.HalfDepth; z += 2f) {
                     if (Mathf.Abs(x + 1f) + Mathf.Abs(z + 1f) > 69.8f) continue;
                     int region = (int)DomeEnvironment.RegionAt(new Vector2(x + 1f, z + 1f)), first = (vertices[region] ??= new List<Vector3>()).Count;
                     vertices[region].AddRange(new[] { Corner(x, z), Corner(x, z + 2f), Corner(x + 2f, z + 2f), Corner(x + 2f, z) });
@@ -172,10 +172,10 @@ namespace DomeShift {
             }
         }
         private Vector3 Corner(float x, float z) {
-            x = Mathf.Clamp(x, -42.7f, 42.7f);
-            z = Mathf.Clamp(z, -31.7f, 31.7f);
+            x = Mathf.Clamp(x, -DomeArchitecture.EdgeX, DomeArchitecture.EdgeX);
+            z = Mathf.Clamp(z, -DomeArchitecture.EdgeZ, DomeArchitecture.EdgeZ);
             // Corners past the cut slide back diagonally onto the wall line.
-            float excess = Mathf.Max(0f, Mathf.Abs(x) + Mathf.Abs(z) - 67.8f) * .5f;
+            float excess = Mathf.Max(0f, Mathf.Abs(x) + Mathf.Abs(z) - DomeArchitecture.EdgeSum) * .5f;
             x -= x > 0f ? excess : -excess;
             z -= z > 0f ? excess : -excess;
             return new Vector3(x, SurfaceY(new Vector2(x, z)), z);

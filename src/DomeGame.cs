@@ -11,8 +11,8 @@ namespace DomeShift
         /// Bit mask of stations 0 to 2 (1 | 2 | 4). Point indices are 0 to 2 for stations, 3 to 5
         /// for their spare-part stands and 6 for the airlock.
         /// </summary>
-        const int AllRepaired = 7;
-        const int Airlock = 6;
+        internal const int AllRepaired = 7;
+        internal const int Airlock = 6;
         const float WalkSpeed = 8.2f;
         const string MuteKey = "DomeShift.Muted";
         enum RunMode { Challenge, Explore, Story }

@@ -45,7 +45,7 @@ namespace DomeShift {
                     : Box(stand, "Seed pack", new Vector3(0f, 1.02f, 0f), new Vector3(0.3f, 0.28f, 0.08f), accent);
             }
             // Just behind the site, facing +z into the dome.
-            Transform airlock = Place("Airlock", DomeEnvironment.Site(6) + new Vector2(0f, -1.1f));
+            Transform airlock = Place("Airlock", DomeEnvironment.Site(DomeGame.Airlock) + new Vector2(0f, -1.1f));
             for (int side = -1; side <= 1; side += 2) Box(airlock, "Jamb", new Vector3(side * 1.05f, 1.15f, 0f), new Vector3(0.3f, 2.3f, 0.5f), frame);
             Box(airlock, "Lintel", new Vector3(0f, 2.2f, 0f), new Vector3(2.4f, 0.3f, 0.5f), frame);
             Box(airlock, "Door", new Vector3(0f, 1.02f, 0f), new Vector3(1.8f, 2.04f, 0.16f), metal);
@@ -92,7 +92,7 @@ namespace DomeShift {
                 parts[index].gameObject.SetActive(carried != index && !repaired);
                 Light(status[index], repaired ? DomeGame.PartColors[index] : Offline);
             }
-            Light(airlockLight, repairedMask == 7 ? DomeGame.PartColors[2] : Offline);
+            Light(airlockLight, repairedMask == DomeGame.AllRepaired ? DomeGame.PartColors[2] : Offline);
         }
         private void Station(int index, Material frame, Material dark, Material metal, Material accent) {
             float width = HalfWidths[index] * 2f, depth = HalfDepths[index] * 2f, height = Heights[index];
