@@ -515,24 +515,24 @@ internal sealed partial class DomeHud
         float lineY = panel.yMax - 42f;
         Fill(new Rect(panel.x + 22f, lineY - 7f, panel.width - 44f, 1f), Border);
         DrawPlayerPin(new Vector2(panel.x + 28f, lineY + 12f));
-        Label(new Rect(panel.x + 42f, lineY, 33f + 58f, 24f), "You", fine, MutedInk);
+        Label(new Rect(panel.x + 42f, lineY, 91f, 24f), "You", fine, MutedInk);
         Fill(new Rect(panel.x + 103f, lineY + 10f, 12f, 3f), Amber);
-        Label(new Rect(panel.x + 121f, lineY, 46f + 65f, 24f), "Film tour", fine, MutedInk);
+        Label(new Rect(panel.x + 121f, lineY, 111f, 24f), "Film tour", fine, MutedInk);
         Fill(new Rect(panel.x + 212f, lineY + 10f, 13f, 2f), MapCorridor);
-        Label(new Rect(panel.x + 233f, lineY, 55f + 37f, 24f), "Corridor", fine, MutedInk);
+        Label(new Rect(panel.x + 233f, lineY, 92f, 24f), "Corridor", fine, MutedInk);
         if (game.InStory)
         {
             DrawMapPin(new Vector2(panel.x + 331f, lineY + 12f), Amber, PinKind.Station);
-            Label(new Rect(panel.x + 346f, lineY, 76f + 84f, 24f), "Story objective", fine, MutedInk);
+            Label(new Rect(panel.x + 346f, lineY, 160f, 24f), "Story objective", fine, MutedInk);
         }
         else if (!game.Exploring)
         {
             DrawMapPin(new Vector2(panel.x + 331f, lineY + 12f), Ink, PinKind.Station);
-            Label(new Rect(panel.x + 346f, lineY, 50f + 34f, 24f), "Station", fine, MutedInk);
+            Label(new Rect(panel.x + 346f, lineY, 84f, 24f), "Station", fine, MutedInk);
             DrawMapPin(new Vector2(panel.x + 438f, lineY + 12f), Ink, PinKind.Spare);
-            Label(new Rect(panel.x + 451f, lineY, 50f + 34f, 24f), "Spare", fine, MutedInk);
+            Label(new Rect(panel.x + 451f, lineY, 84f, 24f), "Spare", fine, MutedInk);
             DrawMapPin(new Vector2(panel.x + 527f, lineY + 12f), Ink, PinKind.Airlock);
-            Label(new Rect(panel.x + 541f, lineY, 51f + 82f, 24f), "Airlock", fine, MutedInk);
+            Label(new Rect(panel.x + 541f, lineY, 133f, 24f), "Airlock", fine, MutedInk);
         }
     }
 
@@ -591,11 +591,11 @@ internal sealed partial class DomeHud
         {
             // Bit i of RepairedMask marks station i as repaired.
             bool repaired = (game.RepairedMask & (1 << i)) != 0;
-            Vector2 district = CanvasPoint(floor, game.MapPoint(i));
-            DrawMapPin(district, repaired ? MutedInk : StationColors[i], PinKind.Station);
+            Vector2 station = CanvasPoint(floor, game.MapPoint(i));
+            DrawMapPin(station, repaired ? MutedInk : StationColors[i], PinKind.Station);
             // A squared distance under 80 means within about 8.9 units. Later matches overwrite
             // earlier ones, so a spare wins over its own station and the airlock wins over both.
-            if ((cursor - district).sqrMagnitude < 80f) { hovered = Stations[i]; }
+            if ((cursor - station).sqrMagnitude < 80f) { hovered = Stations[i]; }
             // A spare's pin disappears once its station is repaired, and also while that spare is
             // being carried.
             if (!repaired && game.Carried != i)
@@ -608,7 +608,7 @@ internal sealed partial class DomeHud
             }
         }
         bool restored = CountRepairs(game.RepairedMask) == Stations.Length;
-        Vector2 airlock = CanvasPoint(floor, game.MapPoint(6));
+        Vector2 airlock = CanvasPoint(floor, game.MapPoint(DomeGame.Airlock));
         DrawMapPin(airlock, restored ? Mint : Ink, PinKind.Airlock);
         if ((cursor - airlock).sqrMagnitude < 80f) { hovered = "Airlock"; }
         if (hovered != null)
@@ -626,14 +626,14 @@ internal sealed partial class DomeHud
     {
         for (int index = 0; index < game.StoryPinCount; index++)
         {
-            Vector2 district = CanvasPoint(floor, game.StoryPin(index));
-            DrawMapPin(district, Amber, PinKind.Station);
-            float x = district.x + 9f;
+            Vector2 pin = CanvasPoint(floor, game.StoryPin(index));
+            DrawMapPin(pin, Amber, PinKind.Station);
+            float x = pin.x + 9f;
             // Flip the 166-wide label to the pin's left when it would pass the floor's right edge.
-            if (x + 166f > floor.xMax) { x = district.x - 166f - 9f; }
+            if (x + 166f > floor.xMax) { x = pin.x - 166f - 9f; }
             // Even-indexed pins put their label above the pin and odd-indexed pins below,
             // alternating between neighbours.
-            float y = district.y + (index % 2 == 0 ? -35f : 7f);
+            float y = pin.y + (index % 2 == 0 ? -35f : 7f);
             // The final clamp keeps the whole 166 × 29 label at least 3 units inside the floor.
             Rect label = new Rect(Mathf.Clamp(x, floor.xMin + 3f, floor.xMax - 166f - 3f),
                 Mathf.Clamp(y, floor.yMin + 3f, floor.yMax - 29f - 3f), 166f, 29f);
@@ -690,8 +690,7 @@ internal sealed partial class DomeHud
     {
         DrawPanel(rect);
         int repairs = CountRepairs(repairedMask);
-        // The 3 here equals Stations.Length.
-        bool complete = repairs == 3;
+        bool complete = repairs == Stations.Length;
         string status = complete ? "RETURN TO THE AIRLOCK" : "RESTORE THE DOME";
         Color accent = complete ? Mint : Amber;
         Fill(new Rect(rect.x, rect.y, rect.width, 3f), accent);
