@@ -111,8 +111,7 @@ namespace DomeShift
 
         private void ReadInput(Camera camera, View view, float baseYaw, float basePitch, float baseSize, bool wideView)
         {
-            bool keyboardReset = Input.GetKeyDown(KeyCode.Home);
-            if (keyboardReset) { view.Reset(); dragButton = -1; return; }
+            if (Input.GetKeyDown(KeyCode.Home)) { view.Reset(); dragButton = -1; return; }
             Vector2 pointer = Input.mousePosition;
             // A pointer outside this camera's rect ends any drag and ignores the scroll wheel.
             if (!camera.pixelRect.Contains(pointer)) { dragButton = -1; return; }

@@ -118,18 +118,18 @@ namespace DomeShift {
             }
         }
         private Slot CreateSlot() {
-            Transform solo = Group(root, "Stage objective", Vector3.zero);
+            Transform slotRoot = Group(root, "Stage objective", Vector3.zero);
             // Stays inactive until Show has placed it and set its state.
-            solo.gameObject.SetActive(false);
+            slotRoot.gameObject.SetActive(false);
             // A new material per slot, so each accent can be recoloured on its own.
             Material accent = MaterialFor("Objective accent", ReadyColor, 0f, true);
-            Transform cue = Group(solo, "Objective signal", Vector3.zero);
+            Transform cue = Group(slotRoot, "Objective signal", Vector3.zero);
             AddCue(cue, "Dark cue rim", 0.023f, 1.05f, dark);
             AddCue(cue, "Accent cue", 0.035f, 1f, accent);
             // Parented to the cue, not the slot root, so hiding the cue also hides the beacon.
             Transform beacon = Box(cue, "Hover beacon", Vector3.up * 1.4f, Vector3.one * 0.17f, accent);
             beacon.localRotation = Quaternion.Euler(44f, 0f, 45f);
-            return new Slot(solo, cue, beacon, accent);
+            return new Slot(slotRoot, cue, beacon, accent);
         }
         /// <summary>
         /// A kind not listed here gets an empty model and keeps the previous BeaconY.
@@ -237,9 +237,9 @@ namespace DomeShift {
             // the front.
             slot.Rotor = Group(model, "Intake rotor", new Vector3(0f, 0.54f, -0.44f));
             for (int vane = 0; vane < 4; vane++) {
-                Transform wing = Group(slot.Rotor, "Blade spoke", Vector3.zero);
-                wing.localRotation = Quaternion.Euler(0f, 0f, vane * 90f);
-                Box(wing, "Fan blade", new Vector3(0.025f, 0.15f, 0f), new Vector3(0.123f, 0.27f, 0.045f), linen).localRotation = Quaternion.Euler(0f, 0f, 12f);
+                Transform spoke = Group(slot.Rotor, "Blade spoke", Vector3.zero);
+                spoke.localRotation = Quaternion.Euler(0f, 0f, vane * 90f);
+                Box(spoke, "Fan blade", new Vector3(0.025f, 0.15f, 0f), new Vector3(0.123f, 0.27f, 0.045f), linen).localRotation = Quaternion.Euler(0f, 0f, 12f);
             }
             Sphere(slot.Rotor, "Fan hub", Vector3.zero, new Vector3(0.16f, 0.16f, 0.11f), metal);
             Box(model, "Airflow sensor", new Vector3(0.34f, 0.96f, -0.38f), new Vector3(0.23f, 0.068f, 0.044f), slot.Accent);
@@ -247,9 +247,8 @@ namespace DomeShift {
         private void AddCue(Transform parent, string name, float height, float scale, Material material) {
             Transform cue = Group(parent, name, Vector3.up * height);
             cue.localScale = new Vector3(scale, 1f, scale);
-            GameObject quad = cue.gameObject;
-            quad.AddComponent<MeshFilter>().sharedMesh = floorCue;
-            MeshRenderer renderer = quad.AddComponent<MeshRenderer>();
+            cue.gameObject.AddComponent<MeshFilter>().sharedMesh = floorCue;
+            MeshRenderer renderer = cue.gameObject.AddComponent<MeshRenderer>();
             renderer.sharedMaterial = material;
             renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         }
