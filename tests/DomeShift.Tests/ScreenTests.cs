@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -22,14 +20,11 @@ public class ScreenTests
     static (DomeRegion Region, Rect Bounds, Rect Pixels, Color Tint)[] MapRegions()
     {
         Rect north = Play.Label("N").Pixels, legend = Play.Label("You").Pixels;
-        var plans = (Array)typeof(DomeHud).GetField("RegionPlans", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
-        return plans.Cast<object>().Select(plan =>
+        return DomeHud.RegionPlans.Select(plan =>
         {
-            var region = (DomeRegion)plan.GetType().GetField("Region")!.GetValue(plan)!;
-            var bounds = (Rect)plan.GetType().GetField("Bounds")!.GetValue(plan)!;
-            var label = EngineHost.Labels.Single(l => l.Text == DomeEnvironment.RegionName(region) &&
+            var label = EngineHost.Labels.Single(l => l.Text == DomeEnvironment.RegionName(plan.Region) &&
                 l.Pixels.xMin > north.xMax && l.Pixels.yMin > north.yMin - 8f && l.Pixels.yMax <= legend.yMin);
-            return (region, bounds, label.Pixels, label.Tint);
+            return (plan.Region, plan.Bounds, label.Pixels, label.Tint);
         }).ToArray();
     }
 
