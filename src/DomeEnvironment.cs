@@ -149,7 +149,7 @@ namespace DomeShift
 
         internal void SetCutaway(bool cutaway) => architecture.SetCutaway(cutaway);
 
-        internal bool ApplyViewportSettings(float newWidth, float newDepth, float newRoofHeight,
+        internal bool ApplyViewParameters(float newWidth, float newDepth, float newRoofHeight,
             int newBays, float newGlass, float newDensity, float newRelief, int newSeed)
         {
             // These are the same ranges as the inspector sliders. The seed is not clamped. Region

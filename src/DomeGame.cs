@@ -226,7 +226,7 @@ namespace DomeShift
             // The world is rebuilt only in the viewer and only when the environment accepts the
             // new settings.
             if (Phase != GamePhase.Viewer ||
-                !environment.ApplyViewportSettings(width, depth, roofHeight, bays, glass, density, relief, seed)) return;
+                !environment.ApplyViewParameters(width, depth, roofHeight, bays, glass, density, relief, seed)) return;
             // Rebuilding replaces the world, so the player spot, the hidden equipment and player,
             // the idle pose and the current cutaway all have to be reapplied to the new build.
             BuildWorld();

@@ -78,7 +78,7 @@ public class DomeRulesTests
     }
 
     [Fact]
-    public void RegionsWalkingBoundsAndViewportClamps()
+    public void RegionsWalkingBoundsAndViewParameterClamps()
     {
         (float x, float y, DomeRegion region)[] borders =
         {
@@ -101,10 +101,10 @@ public class DomeRulesTests
         Assert.False(env.CanWalk(new Vector2(42.3f, 0f)));       // past the inset box
         Assert.False(env.CanWalk(new Vector2(0f, -31.3f)));
 
-        Assert.True(env.ApplyViewportSettings(500f, 10f, 99f, 40, 2f, 0f, -1f, -5));
+        Assert.True(env.ApplyViewParameters(500f, 10f, 99f, 40, 2f, 0f, -1f, -5));
         Assert.Equal((126f, 52f, 22f, 12, .4f, .3f, 0f, -5),
             (env.Width, env.Depth, env.RoofHeight, env.RoofBays, env.GlazingOpacity, env.VegetationDensity, env.TerrainRelief, env.Seed));
-        Assert.False(env.ApplyViewportSettings(env.Width, env.Depth, env.RoofHeight, env.RoofBays,
+        Assert.False(env.ApplyViewParameters(env.Width, env.Depth, env.RoofHeight, env.RoofBays,
             env.GlazingOpacity, env.VegetationDensity, env.TerrainRelief, env.Seed));
     }
 
